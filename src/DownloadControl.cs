@@ -3,6 +3,7 @@ using System.ComponentModel;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
+using System.Threading;
 using System.Windows.Forms;
 using static ATRIdentifier.Program;
 
@@ -47,7 +48,7 @@ namespace ATRIdentifier
                 string arquitetura = Environment.GetEnvironmentVariable("PROCESSOR_ARCHITECTURE", EnvironmentVariableTarget.Machine);
 
                 string path = $@"{AppDomain.CurrentDomain.BaseDirectory}Resources";
-                string caminho = @"c:\windows\temp";
+                string caminho = Path.GetTempPath();
 
                 atr = atr.Replace("-", " ");
 
@@ -97,7 +98,8 @@ namespace ATRIdentifier
                     }           
                 }
 
-                while (client.IsBusy) { /*Do Nothing... just wait till file download complete...*/ }
+                while (client.IsBusy) { Application.DoEvents(); Thread.Sleep(100); /*Let the download events run... wait till file download complete...*/ }
+                client.Dispose();
             }
             catch (Exception) { throw; }
         }

@@ -14,7 +14,7 @@ namespace ATRIdentifier
         static string caminhoOberthur = @"C:\Program Files (x86)\Oberthur Technologies\AWP\IdentityManager.exe";
         static string caminhoOSafenet64 = @"C:\Program Files\SafeNet\Authentication\SAC\x64\SACTools.exe";
         static string caminhoOSafenet32 = @"C:\Program Files\SafeNet\Authentication\SAC\x32\SACTools.exe";
-        protected static string tempPath = @"c:\windows\temp";
+        protected static string tempPath = Path.GetTempPath();
 
         public static void Execute(DownloadControl.Modelos tipoAplicacao)
         {
@@ -32,7 +32,7 @@ namespace ATRIdentifier
                     ServiceControl.StartService();
                     if (File.Exists(caminhoSafesign) && !ProgramIsRunning(caminhoSafesign))
                     {
-                        RunProcess(caminhoSafesign);
+                        RunProcess(caminhoSafesign, false);
                     }
                 }
                 else if (tipoAplicacao == DownloadControl.Modelos.AWP32 || tipoAplicacao == DownloadControl.Modelos.AWP64)
@@ -54,11 +54,11 @@ namespace ATRIdentifier
                     ServiceControl.StartService();
                     if (tipoAplicacao == DownloadControl.Modelos.Safenet32 && File.Exists(caminhoOSafenet32) && !ProgramIsRunning(caminhoOSafenet32))
                     {
-                        RunProcess(caminhoOSafenet32);
+                        RunProcess(caminhoOSafenet32, false);
                     }
                     if (tipoAplicacao == DownloadControl.Modelos.Safenet64 && File.Exists(caminhoOSafenet64) && !ProgramIsRunning(caminhoOSafenet64))
                     {
-                        RunProcess(caminhoOSafenet64);
+                        RunProcess(caminhoOSafenet64, false);
                     }
                 }
             }
@@ -78,15 +78,16 @@ namespace ATRIdentifier
                     WorkingDirectory = tempPath,
                     FileName = @"msiexec",
                     UseShellExecute = true,
-                    Arguments = $@"/i {path}",
+                    Arguments = $@"/i ""{path}""",
                     Verb = "runas"
                 }
             };
             proc.Start();
             proc.WaitForExit();
+            proc.Dispose();
         }
 
-        public static void RunProcess(string path)
+        public static void RunProcess(string path, bool esperar = true)
         {
             var proc = new Process
             {
@@ -100,7 +101,11 @@ namespace ATRIdentifier
                 }
             };
             proc.Start();
-            proc.WaitForExit();
+            if (esperar)
+            {
+                proc.WaitForExit();
+            }
+            proc.Dispose();
         }
 
         private static bool ProgramIsRunning(string FullPath)

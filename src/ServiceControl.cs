@@ -15,7 +15,10 @@ namespace ATRIdentifier
                 UseShellExecute = true,
                 Verb = "runas"
             };
-            Process.Start(startInfo).WaitForExit();
+            using (Process sc = Process.Start(startInfo))
+            {
+                sc.WaitForExit();
+            }
         }
     }
 }

@@ -15,7 +15,7 @@ namespace ATRIdentifier.Tests
     public class ATRIdentifierTests
     {
         static readonly string unidade = Environment.GetEnvironmentVariable("UNIDADE");
-        static readonly string temp = Path.Combine(unidade, "c:/windows/temp");
+        static readonly string temp = Path.GetTempPath();
         static readonly string registro = Path.Combine(unidade, "registro.log");
 
         public ATRIdentifierTests()
@@ -26,7 +26,7 @@ namespace ATRIdentifier.Tests
             {
                 if (Directory.Exists(instalado)) Directory.Delete(instalado, true); else File.Delete(instalado);
             }
-            foreach (string pacote in Directory.GetFiles(temp))
+            foreach (string pacote in Pacotes())
             {
                 File.WriteAllText(pacote, "");
             }
@@ -50,20 +50,30 @@ namespace ATRIdentifier.Tests
             if (erro != null) throw erro;
         }
 
+        // The user's temp folder (TMPDIR) holds the test run's own files too: only the packages are the program's.
+        static string[] Pacotes() => Directory.GetFiles(temp, "*.msi").Concat(Directory.GetFiles(temp, "*.exe")).ToArray();
+
         static string Registro() => File.Exists(registro) ? File.ReadAllText(registro).Replace(unidade + "/", "") : "";
 
         [Theory]
         [InlineData(MidiaTipo.Safesign, "Safesign32.exe", "SafeSignIC30124-x86-win-tu-admin.exe", "instalado C:\\Program Files\\A.E.T. Europe B.V\\SafeSign\\tokenadmin.exe\nsc start SCardSvr\naberto C:/Program Files/A.E.T. Europe B.V/SafeSign/tokenadmin.exe\n")]
-        [InlineData(MidiaTipo.Oberthur, "AWP32.msi", "awp/AWP_5.1.8_SR1_Brazil_(User)32-bit.MSI", "msiexec /i c:windowstemp/AWP32.msi\ninstalado C:\\Program Files (x86)\\Oberthur Technologies\\AWP\\IdentityManager.exe\nsc start SCardSvr\n")]
-        [InlineData(MidiaTipo.Safenet, "Safenet32.msi", "middleware-x32-10.5.msi", "msiexec /i c:windowstemp/Safenet32.msi\ninstalado C:\\Program Files\\SafeNet\\Authentication\\SAC\\x32\\SACTools.exe\nsc start SCardSvr\naberto C:/Program Files/SafeNet/Authentication/SAC/x32/SACTools.exe\n")]
-        public void Downloadform_BaixaEInstalaOPacoteDaMidia(MidiaTipo midiaTipo, string pacote, string url, string esperado)
+        [InlineData(MidiaTipo.Oberthur, "AWP32.msi", "awp/AWP_5.1.8_SR1_Brazil_(User)32-bit.MSI", "msiexec /i temp/AWP32.msi\ninstalado C:\\Program Files (x86)\\Oberthur Technologies\\AWP\\IdentityManager.exe\nsc start SCardSvr\n")]
+        [InlineData(MidiaTipo.Safenet, "Safenet32.msi", "middleware-x32-10.5.msi", "msiexec /i temp/Safenet32.msi\ninstalado C:\\Program Files\\SafeNet\\Authentication\\SAC\\x32\\SACTools.exe\nsc start SCardSvr\naberto C:/Program Files/SafeNet/Authentication/SAC/x32/SACTools.exe\n")]
+        [InlineData(MidiaTipo.Oberthur, "AWP32.msi", "awp/AWP_5.1.8_SR1_Brazil_(User)32-bit.MSI", "msiexec /i temp/AWP32.msi\ninstalado C:\\Program Files (x86)\\Oberthur Technologies\\AWP\\IdentityManager.exe\nsc start SCardSvr\n", true)]
+        public void Downloadform_BaixaEInstalaOPacoteDaMidia(MidiaTipo midiaTipo, string pacote, string url, string esperado, bool naThreadDaTela = false)
         {
             Downloadform form = null;
             bool mensagemFechada = false;
             string porcentagem = null;
             NaThreadDaTela(() =>
             {
-                form = new Downloadform("3B-7F-96", midiaTipo);
+                form = new Downloadform("3B-7F-96", naThreadDaTela ? null : (MidiaTipo?)midiaTipo);
+                if (naThreadDaTela)
+                {
+                    // StartDownload called on the form's own thread must let the download's events run.
+                    form.Shown += (s, e) => new DownloadControl().StartDownload("3B-7F-96", (ProgressBar)form.Controls["progressoDownload"],
+                        (Label)form.Controls["lblPorcentagem"], (Label)form.Controls["lblBaixados"], midiaTipo);
+                }
                 var timer = new System.Windows.Forms.Timer { Interval = 300 };
                 timer.Tick += (s, e) =>
                 {
@@ -110,7 +120,7 @@ namespace ATRIdentifier.Tests
         {
             NaThreadDaTela(() => new DownloadControl().StartDownload("", new ProgressBar(), new Label(), new Label(), null));
 
-            Assert.All(Directory.GetFiles(temp), pacote => Assert.Equal(0, new FileInfo(pacote).Length));
+            Assert.All(Pacotes(), pacote => Assert.Equal(0, new FileInfo(pacote).Length));
         }
 
         [Fact]
