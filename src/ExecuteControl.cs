@@ -12,8 +12,8 @@ namespace ATRIdentifier
     {
         static string caminhoSafesign = @"C:\Program Files\A.E.T. Europe B.V\SafeSign\tokenadmin.exe";
         static string caminhoOberthur = @"C:\Program Files (x86)\Oberthur Technologies\AWP\IdentityManager.exe";
-        static string caminhoOSafenet64 = @"C:\Program Files\SafeNet\Authentication\SAC\x64\SACTools.exe";
-        static string caminhoOSafenet32 = @"C:\Program Files\SafeNet\Authentication\SAC\x32\SACTools.exe";
+        static string caminhoSafenet64 = @"C:\Program Files\SafeNet\Authentication\SAC\x64\SACTools.exe";
+        static string caminhoSafenet32 = @"C:\Program Files\SafeNet\Authentication\SAC\x32\SACTools.exe";
         protected static string tempPath = Path.GetTempPath();
 
         public static void Execute(DownloadControl.Modelos tipoAplicacao)
@@ -46,19 +46,19 @@ namespace ATRIdentifier
                 }
                 else if (tipoAplicacao == DownloadControl.Modelos.Safenet32 || tipoAplicacao == DownloadControl.Modelos.Safenet64)
                 {
-                    if (File.Exists(caminhoOSafenet32) || File.Exists(caminhoOSafenet64))
+                    if (File.Exists(caminhoSafenet32) || File.Exists(caminhoSafenet64))
                     {
                         throw new Exception("Já existe uma versão do Safenet instalada nessa máquina. Verifique se a reinstalação é realmente necessária.");
                     }
                     InstallProcess(path);
                     ServiceControl.StartService();
-                    if (tipoAplicacao == DownloadControl.Modelos.Safenet32 && File.Exists(caminhoOSafenet32) && !ProgramIsRunning(caminhoOSafenet32))
+                    if (tipoAplicacao == DownloadControl.Modelos.Safenet32 && File.Exists(caminhoSafenet32) && !ProgramIsRunning(caminhoSafenet32))
                     {
-                        RunProcess(caminhoOSafenet32, false);
+                        RunProcess(caminhoSafenet32, false);
                     }
-                    if (tipoAplicacao == DownloadControl.Modelos.Safenet64 && File.Exists(caminhoOSafenet64) && !ProgramIsRunning(caminhoOSafenet64))
+                    if (tipoAplicacao == DownloadControl.Modelos.Safenet64 && File.Exists(caminhoSafenet64) && !ProgramIsRunning(caminhoSafenet64))
                     {
-                        RunProcess(caminhoOSafenet64, false);
+                        RunProcess(caminhoSafenet64, false);
                     }
                 }
             }
