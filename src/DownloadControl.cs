@@ -106,10 +106,9 @@ namespace ATRIdentifier
 
         private void ProgressChanged(object sender, DownloadProgressChangedEventArgs e)
         {
-            int progressoint = e.ProgressPercentage;
             string progress = $"{e.ProgressPercentage}%";
             string baixados = $"{(e.BytesReceived / 1024d / 1024d).ToString("0.00")} MB's / {(e.TotalBytesToReceive / 1024d / 1024d).ToString("0.00")} MB's";
-            atualizarprogresso.Value = progressoint;
+            atualizarprogresso.Value = e.ProgressPercentage;
             data.Text = progress;
             downloaddata.Text = baixados;
         }
